@@ -9,7 +9,7 @@ namespace Weldato.Dentrix.Core.Database
     internal static class PatientQueries
     {
         /// The Dentrix patient status that means active.
-        private const int ActiveStatus = 1;
+        internal const int ActiveStatus = 1;
 
         /// The one current patient record with this guid, or null. A second
         /// row with the same guid is refused as ambiguous, because the first

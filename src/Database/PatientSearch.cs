@@ -1,7 +1,49 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
 
 namespace Weldato.Dentrix.Core.Database
 {
+    /// Finding patients in the practice database.
+    internal static class PatientSearch
+    {
+        /// Every patient row filed under this record id, with its primary
+        /// provider's name, or an empty name when it has none.
+        internal static IReadOnlyList<PatientMatch> ByRecordId(IPracticeConnection connection, int recordId)
+        {
+            const string Sql =
+                "SELECT p.patient_guid, p.last_name, p.first_name, p.mi, p.status, p.chart_num, "
+                + "p.birth_date, v.first_name, v.last_name "
+                + "FROM admin.v_patients p LEFT OUTER JOIN admin.v_providers v "
+                + "ON v.provider_id = p.pri_provider_id WHERE p.patient_id = ?";
+            using (IDataReader reader = connection.ExecuteReader(Sql, QueryParameter.Integer(recordId)))
+            {
+                var matches = new List<PatientMatch>();
+                while (reader.Read())
+                {
+                    string provider = (PatientQueries.TrimmedOrEmpty(reader, 7) + " "
+                        + PatientQueries.TrimmedOrEmpty(reader, 8)).Trim();
+                    matches.Add(new PatientMatch(
+                        PatientQueries.TrimmedOrEmpty(reader, 0),
+                        PatientQueries.TrimmedOrEmpty(reader, 1),
+                        PatientQueries.TrimmedOrEmpty(reader, 2),
+                        PatientQueries.TrimmedOrEmpty(reader, 3),
+                        Convert.ToInt32(reader.GetValue(4), CultureInfo.InvariantCulture)
+                            == PatientQueries.ActiveStatus,
+                        new PatientDetails(
+                            PatientQueries.TrimmedOrEmpty(reader, 5),
+                            reader.IsDBNull(6)
+                                ? (DateTime?)null
+                                : Convert.ToDateTime(reader.GetValue(6), CultureInfo.InvariantCulture),
+                            provider)));
+                }
+
+                return matches;
+            }
+        }
+    }
+
     /// A name search's answer, as plain data.
     internal sealed class PatientMatch
     {

@@ -144,3 +144,17 @@ internal sealed class AddClinicalNoteMethod : IBridgeMethod
 
     private static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1);
 }
+
+internal sealed class AddClinicalNoteResult
+{
+    public AddClinicalNoteResult(int noteId, bool dated, bool alreadyAdded)
+    {
+        NoteId = noteId;
+        Dated = dated;
+        AlreadyAdded = alreadyAdded;
+    }
+
+    public int NoteId { get; private set; }
+    public bool Dated { get; private set; }
+    public bool AlreadyAdded { get; private set; }
+}

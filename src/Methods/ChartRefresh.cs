@@ -21,3 +21,9 @@ internal static class ChartRefresh
         return new RefreshChartResult(true);
     }
 }
+
+internal sealed class RefreshChartResult
+{
+    public RefreshChartResult(bool launched) { Launched = launched; }
+    public bool Launched { get; private set; }
+}
