@@ -57,7 +57,7 @@ namespace Weldato.Dentrix.Core.Logging
         {
             var line = new JsonObject
             {
-                ["time"] = DateTimeOffset.Now.ToString("o", CultureInfo.InvariantCulture),
+                ["time"] = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture),
                 ["level"] = level,
                 ["event"] = logEvent.ToString(),
             };
