@@ -90,7 +90,7 @@ namespace Weldato.Dentrix.Tests
             Assert.Equal(3, connections);
 
             connections = 0;
-            session = Session(TimeSpan.FromMilliseconds(500), () => connections++);
+            session = Session(TimeSpan.FromSeconds(1), () => connections++);
             Assert.Throws<PracticeDatabaseException>(() => session.Query<int>(connection => throw Failure()));
             Assert.Equal(1, connections);
         }
