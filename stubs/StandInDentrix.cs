@@ -9,6 +9,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Weldato.Dentrix.Core.Database;
 using Weldato.Dentrix.Core.Dentrix;
 
 namespace Weldato.Dentrix.StandIn
@@ -19,7 +20,6 @@ namespace Weldato.Dentrix.StandIn
         private const int NotFound = 2;
         private const int AccessDenied = 5;
         private const int PatientEntity = 1;
-        private const int PdfFormat = 2;
         private const int OtherFormat = 0;
         private const int DialogMilliseconds = 500;
 
@@ -126,7 +126,7 @@ namespace Weldato.Dentrix.StandIn
             int document = Scalar(
                 "INSERT INTO admin.v_document (doctype_id, descript, docfmt, filename, refdate, note) "
                 + "VALUES (?, ?, ?, ?, ?, ?) RETURNING docid",
-                type, description, start.SequenceEqual("%PDF-"u8.ToArray()) ? PdfFormat : OtherFormat, copy,
+                type, description, start.SequenceEqual("%PDF-"u8.ToArray()) ? DocumentRecord.PdfFormat : OtherFormat, copy,
                 DateTime.ParseExact(referenceDate, "MM/dd/yyyy", CultureInfo.InvariantCulture), note);
             Execute("INSERT INTO admin.v_docattach (docid, attachtotype, attachtoentityid) VALUES (?, ?, ?)",
                 document, entityType, patientId.Value);

@@ -8,7 +8,7 @@ namespace Weldato.Dentrix.Core.Database
     internal sealed class QueryParameter
     {
         /// The size of the char(30) patient guid column.
-        private const int PatientGuidSize = 30;
+        internal const int PatientGuidSize = 30;
 
         public QueryParameter(DbType type, int size, object value)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Weldato.Dentrix.Core.Database;
 
 namespace Weldato.Dentrix.Core.Protocol
 {
@@ -10,9 +11,6 @@ namespace Weldato.Dentrix.Core.Protocol
     /// InvalidRequest.
     internal sealed class RequestParams
     {
-        /// The size of the patient guid column.
-        internal const int PatientGuidSize = 30;
-
         private readonly JsonNode? members;
 
         /// An absent params object reads as an empty one.
@@ -37,7 +35,7 @@ namespace Weldato.Dentrix.Core.Protocol
         internal string RequiredPatientGuid(string name)
         {
             string guid = RequiredString(name).Trim();
-            if (guid.Length == 0 || guid.Length > PatientGuidSize)
+            if (guid.Length == 0 || guid.Length > QueryParameter.PatientGuidSize)
             {
                 throw new BridgeException(ErrorCode.InvalidRequest);
             }
