@@ -35,7 +35,7 @@ internal static class DocumentImportRules
         }).ToList();
         if (matches.Count == 0) return null;
         DocumentRecord match = matches[0];
-        if (matches.Count != 1 || match.Format != 2
+        if (matches.Count != 1 || match.Format != DocumentRecord.PdfFormat
             || !string.Equals(match.Description, description, StringComparison.Ordinal))
             throw new BridgeException(ErrorCode.DuplicateDocument);
         return match;

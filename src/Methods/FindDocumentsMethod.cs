@@ -62,7 +62,7 @@ internal sealed class FindDocumentsMethod : IBridgeMethod
                 {
                     // The query may match more loosely, so format 2 and the exact, case-sensitive
                     // description are checked here as well.
-                    return candidate.Document.Format == 2 && string.Equals(candidate.Document.Description, description, StringComparison.Ordinal);
+                    return candidate.Document.Format == DocumentRecord.PdfFormat && string.Equals(candidate.Document.Description, description, StringComparison.Ordinal);
                 }))
                 results.AddRange(PatientSearch.ByRecordId(connection, attached.PatientRecordId)
                     .Select(delegate(PatientMatch patient) { return new FoundDocument(attached.Document.DocumentId, new PatientIdentity(patient)); }));

@@ -145,7 +145,7 @@ internal sealed class ImportDocumentMethod : IBridgeMethod
                 return null;
             }
             DocumentRecord document = matches[0];
-            ReadbackCheck? wrong = document.Format != 2
+            ReadbackCheck? wrong = document.Format != DocumentRecord.PdfFormat
                 ? ReadbackCheck.DocumentFormat
                 : !string.Equals(document.Description, description, StringComparison.Ordinal)
                     ? ReadbackCheck.DocumentDescription : (ReadbackCheck?)null;
