@@ -53,7 +53,7 @@ internal sealed class FindDocumentsMethod : IBridgeMethod
         session.RequireInstall(DentrixInstall.RegistrationVersion);
         string description = parameters.RequiredString("description").Trim();
         // The 40-character limit is the same one applied when documents are imported.
-        if (description.Length > 40 || description.Length == 0) throw new BridgeException(ErrorCode.InvalidRequest);
+        if (description.Length > DocumentQueries.DescriptionSize || description.Length == 0) throw new BridgeException(ErrorCode.InvalidRequest);
         return session.Query(delegate(IPracticeConnection connection)
         {
             var results = new List<FoundDocument>();

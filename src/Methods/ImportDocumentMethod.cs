@@ -64,7 +64,7 @@ internal sealed class ImportDocumentMethod : IBridgeMethod
         // The PDF is checked only by its leading "%PDF-" bytes. Description and note must have no
         // control characters and must be storable in the ANSI code page.
         if (!pdf.Take(PdfSignature.Length).SequenceEqual(PdfSignature)
-            || category.Length == 0 || description.Length == 0 || description.Length > 40
+            || category.Length == 0 || description.Length == 0 || description.Length > DocumentQueries.DescriptionSize
             || !IsStorable(description) || note.Length == 0 || note.Length > NoteMaxLength
             || !IsStorable(note)) throw new BridgeException(ErrorCode.InvalidRequest);
         // The temporary file path must be storable in the ANSI code page, because the import call
