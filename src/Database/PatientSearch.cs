@@ -34,7 +34,7 @@ namespace Weldato.Dentrix.Core.Database
                         new PatientDetails(
                             PatientQueries.TrimmedOrEmpty(reader, 5),
                             reader.IsDBNull(6)
-                                ? (DateTime?)null
+                                ? null
                                 : Convert.ToDateTime(reader.GetValue(6), CultureInfo.InvariantCulture),
                             provider)));
                 }

@@ -180,7 +180,7 @@ namespace Weldato.Dentrix.Core.Dentrix
             // because IsInitialized is set only after RequireInstall succeeded.
             int? lastError = IsInitialized && Install!.Supports(DentrixInstall.LastErrorVersion)
                 ? Api.GetLastError()
-                : (int?)null;
+                : null;
             write(
                 LogEvent.DentrixCallFailed,
                 new LogFields

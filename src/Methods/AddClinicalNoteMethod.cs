@@ -118,7 +118,7 @@ internal sealed class AddClinicalNoteMethod : IBridgeMethod
                 : !NoteText.Matches(note.Text, text) ? ReadbackCheck.TextDiffers
                 : !string.Equals(note.ProviderId, providerId, StringComparison.Ordinal) ? ReadbackCheck.ProviderDiffers
                 : dated && note.EntryDate != visitDate ? ReadbackCheck.DateDiffers
-                : (ReadbackCheck?)null;
+                : null;
             if (wrong != null)
             {
                 log.Error(LogEvent.ReadbackMismatch, new LogFields
@@ -133,8 +133,8 @@ internal sealed class AddClinicalNoteMethod : IBridgeMethod
         }
         catch (Exception e)
         {
-            LogFields fields = e is DbException
-                ? DatabaseFailure.Fields((DbException)e) : BridgeLog.ForException(e);
+            LogFields fields = e is DbException dbException
+                ? DatabaseFailure.Fields(dbException) : BridgeLog.ForException(e);
             fields.NoteId = noteId;
             fields.ErrorCode = ErrorCode.ReadbackMismatch;
             log.Error(LogEvent.ReadbackFailed, fields);

@@ -148,7 +148,7 @@ internal sealed class ImportDocumentMethod : IBridgeMethod
             ReadbackCheck? wrong = document.Format != DocumentRecord.PdfFormat
                 ? ReadbackCheck.DocumentFormat
                 : !string.Equals(document.Description, description, StringComparison.Ordinal)
-                    ? ReadbackCheck.DocumentDescription : (ReadbackCheck?)null;
+                    ? ReadbackCheck.DocumentDescription : null;
             if (wrong != null)
             {
                 log.Error(LogEvent.ReadbackMismatch, new LogFields
@@ -160,8 +160,8 @@ internal sealed class ImportDocumentMethod : IBridgeMethod
         }
         catch (Exception e)
         {
-            LogFields fields = e is DbException
-                ? DatabaseFailure.Fields((DbException)e) : BridgeLog.ForException(e);
+            LogFields fields = e is DbException dbException
+                ? DatabaseFailure.Fields(dbException) : BridgeLog.ForException(e);
             fields.ErrorCode = ErrorCode.ReadbackMismatch;
             log.Error(LogEvent.ReadbackFailed, fields);
             return null;
