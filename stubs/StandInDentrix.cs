@@ -23,8 +23,6 @@ namespace Weldato.Dentrix.StandIn
         private const int OtherFormat = 0;
         private const int DialogMilliseconds = 500;
 
-        private static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1);
-
         private readonly StandInMachine machine;
         private readonly string connectionString;
         private readonly object gate = new object();
@@ -98,7 +96,7 @@ namespace Weldato.Dentrix.StandIn
         {
             int changed = Execute(
                 "UPDATE admin.v_clinical_notes SET entry_date_time_stamp = ? WHERE cnotes_id = ?",
-                UnixEpoch.AddSeconds(unixSeconds), noteId);
+                DateTime.UnixEpoch.AddSeconds(unixSeconds), noteId);
             return changed == 1 ? 1 : Fail(0, NotFound);
         }
 

@@ -104,7 +104,7 @@ internal sealed class AddClinicalNoteMethod : IBridgeMethod
         try
         {
             int dateResult = session.Api.UpdateClinicalNoteDate(noteId,
-                (visitDate - UnixEpoch).TotalSeconds);
+                (visitDate - DateTime.UnixEpoch).TotalSeconds);
             bool dated = dateResult == 1;
             // The failure is built here but not thrown, so a failed date update still lets the
             // readback run and the note is returned undated.
@@ -141,8 +141,6 @@ internal sealed class AddClinicalNoteMethod : IBridgeMethod
             return null;
         }
     }
-
-    private static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1);
 }
 
 internal sealed class AddClinicalNoteResult
