@@ -69,7 +69,7 @@ namespace Weldato.Dentrix.Core.Dentrix
 
         private static class NativeMethods
         {
-            private const string Library = "Dentrix.API.dll";
+            private const string Library = DentrixInstall.ApiLibrary;
 
             [DllImport(Library, CallingConvention = CallingConvention.StdCall)]
             internal static extern float DENTRIXAPI_GetDentrixVersion();

@@ -18,7 +18,7 @@ namespace Weldato.Dentrix.Core.Dentrix
 
         internal static readonly Version DocumentImportVersion = new Version(17, 2);
 
-        private const string ApiLibrary = "Dentrix.API.dll";
+        internal const string ApiLibrary = "Dentrix.API.dll";
 
         private readonly string version;
 

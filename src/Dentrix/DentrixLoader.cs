@@ -35,7 +35,7 @@ namespace Weldato.Dentrix.Core.Dentrix
             machine.SetCurrentDirectory(directory);
             // Zero means loaded; any other value is the Win32 error code from the failed load,
             // kept in the log.
-            int error = machine.LoadLibrary(Path.Combine(directory, "Dentrix.API.dll"));
+            int error = machine.LoadLibrary(Path.Combine(directory, DentrixInstall.ApiLibrary));
             if (error != 0)
             {
                 log.Error(LogEvent.DentrixLoadFailed, new LogFields { Win32Error = error });
@@ -49,7 +49,7 @@ namespace Weldato.Dentrix.Core.Dentrix
                 string version = api.GetDentrixVersion();
                 return new DentrixInstall(
                     version,
-                    machine.FileVersion(Path.Combine(directory, "Dentrix.API.dll")),
+                    machine.FileVersion(Path.Combine(directory, DentrixInstall.ApiLibrary)),
                     directory);
             }
             catch (EntryPointNotFoundException exception)
