@@ -49,7 +49,7 @@ namespace Weldato.Dentrix.Core.Database
         }
 
         /// A char column comes back space-padded; a NULL reads as empty.
-        internal static string TrimmedOrEmpty(System.Data.IDataRecord reader, int ordinal)
+        internal static string TrimmedOrEmpty(IDataRecord reader, int ordinal)
         {
             // NULL and an all-space value both read as an empty string.
             return reader.IsDBNull(ordinal) ? string.Empty : reader.GetString(ordinal).Trim();
