@@ -64,10 +64,10 @@ internal sealed class AddClinicalNoteMethod : IBridgeMethod
     /// </summary>
     private AddClinicalNoteResult AlreadyAdded(string patientGuid, string text, DateTime visitDate)
     {
-        IReadOnlyList<PatientClinicalNote> dated = NotesSinceVisitDay(patientGuid, visitDate);
-        List<PatientClinicalNote> matches = dated
+        IReadOnlyList<PatientClinicalNote> candidates = NotesSinceVisitDay(patientGuid, visitDate);
+        List<PatientClinicalNote> matches = candidates
             .Where(delegate(PatientClinicalNote note) { return NoteText.Matches(note.Text, text); }).ToList();
-        log.Info(LogEvent.NoteDuplicateChecked, new LogFields { CandidateCount = dated.Count, MatchCount = matches.Count });
+        log.Info(LogEvent.NoteDuplicateChecked, new LogFields { CandidateCount = candidates.Count, MatchCount = matches.Count });
         if (matches.Count == 0) return null;
         if (matches.Count > 1) throw new BridgeException(ErrorCode.DuplicateNote);
         PatientClinicalNote match = matches[0];
