@@ -1,5 +1,6 @@
 using System.Data;
 using System.Data.Odbc;
+using System.Diagnostics.CodeAnalysis;
 
 namespace Weldato.Dentrix.Core.Database
 {
@@ -8,7 +9,7 @@ namespace Weldato.Dentrix.Core.Database
     /// are translated into PracticeDatabaseException with their SQLSTATE and
     /// native error. Excluded from coverage because calling it needs
     /// Dentrix's driver and database.
-    [ExcludeFromCodeCoverage("Only calls ODBC, which needs Dentrix's c-tree driver and database.")]
+    [ExcludeFromCodeCoverage(Justification = "Only calls ODBC, which needs Dentrix's c-tree driver and database.")]
     internal sealed class OdbcPracticeConnection : IPracticeConnection
     {
         private readonly OdbcConnection connection;

@@ -1,3 +1,4 @@
+using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -6,7 +7,7 @@ namespace Weldato.Dentrix.Core.Dentrix
 {
     /// The real API: Dentrix.API.dll's exports. DentrixLoader has already
     /// loaded the library from the install directory, so these bind to it.
-    [ExcludeFromCodeCoverage("Only calls Dentrix.API.dll, which needs a real Dentrix PC.")]
+    [ExcludeFromCodeCoverage(Justification = "Only calls Dentrix.API.dll, which needs a real Dentrix PC.")]
     internal sealed class DentrixApi : IDentrixApi
     {
         private const int ConnectionStringSize = 512;

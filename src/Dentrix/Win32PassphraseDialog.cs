@@ -1,10 +1,11 @@
 using System;
+using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 
 namespace Weldato.Dentrix.Core.Dentrix
 {
     /// The real dialog, found by its caption through user32.
-    [ExcludeFromCodeCoverage("Only calls user32, which needs a real Dentrix PC.")]
+    [ExcludeFromCodeCoverage(Justification = "Only calls user32, which needs a real Dentrix PC.")]
     internal sealed class Win32PassphraseDialog : IPassphraseDialog
     {
         private const string Caption = "Dentrix API Passphrase";

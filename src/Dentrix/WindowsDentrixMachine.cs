@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
@@ -10,7 +11,7 @@ namespace Weldato.Dentrix.Core.Dentrix
     /// The Windows machine a Dentrix PC is: the registry, the program files
     /// directory, native library loading, and child processes. Excluded from
     /// coverage because calling it needs a real PC.
-    [ExcludeFromCodeCoverage("Only calls the Windows registry, LoadLibraryEx, the version resource reader, and child processes, which need a real PC; WindowsDentrixMachineTests still runs FileVersion against real files.")]
+    [ExcludeFromCodeCoverage(Justification = "Only calls the Windows registry, LoadLibraryEx, the version resource reader, and child processes, which need a real PC; WindowsDentrixMachineTests still runs FileVersion against real files.")]
     internal sealed class WindowsDentrixMachine : IDentrixMachine
     {
         /// <summary>
